@@ -7,7 +7,7 @@ using Xunit;
 // MainMenu, PlayerPrefs and the engine's scene are static: one test at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class GameTests
+public class GameTests : IDisposable
 {
     readonly StringWriter output = new StringWriter();
     readonly string data = Directory.CreateTempSubdirectory().FullName;
@@ -25,6 +25,8 @@ public class GameTests
         Host.Start(data);
         Console.SetOut(output);
     }
+
+    public void Dispose() => Directory.Delete(data, true);
 
     static void Do(params string[] commands) => Array.ForEach(commands, Host.Execute);
     static GameObject Obj(string name) => Engine.objects.First(g => g.name == name);
@@ -148,9 +150,11 @@ public class GameTests
         Do("tilt 0.0008 0", "run 2");
         Assert.False(rolling.isPlaying);
 
-        Do("tilt 0 -1", "run 10");
+        Do("tilt 2 -2", "run 10");
+        Assert.InRange(Camera.main.transform.position.x, 0.9f, 1f);
         Assert.InRange(Camera.main.transform.position.z, 0.9f, 1f);
-        Assert.Equal(250f, Ball.velocity.x, 1);
+        Assert.Equal(500f, Ball.velocity.x, 2);
+        Assert.Equal(500f, Ball.velocity.z, 2);
     }
 
     [Fact]
@@ -325,9 +329,9 @@ public class GameTests
         Do("run 0.5");
         Assert.False(Obj("sparkBolt").activeSelf);
         spark.alwaysActive = true;
-        Do("run 3");
+        Do("run 0.5");
         Assert.False(Obj("sparkBolt").activeSelf);
-        Assert.InRange(Obj("mover").transform.position.x, 2f, 2.15f);
+        Assert.InRange(Obj("mover").transform.position.x, 2.85f, 2.95f);
 
         Do("touch winZone", "pause");
         Assert.Equal((1, 1), (Count("Win!"), Count("ads: paused True")));
