@@ -143,10 +143,12 @@ public static class Host
     static void Show(GameObject g)
     {
         Console.Write($"{g.name}: active {g.activeInHierarchy}, position {g.transform.position}, rotation {g.transform.rotation}");
-        if (g.renderer != null)
-            Console.Write($", material {g.renderer.sharedMaterial.name} offset {g.renderer.sharedMaterial.mainTextureOffset} scale {g.renderer.sharedMaterial.mainTextureScale}");
-        if (g.GetComponent<AudioSource>() != null)
-            Console.Write(", sound playing " + g.GetComponent<AudioSource>().isPlaying);
+        var material = g.renderer?.sharedMaterial;
+        if (material != null)
+            Console.Write($", material {material.name} offset {material.mainTextureOffset} scale {material.mainTextureScale}");
+        var sound = g.GetComponent<AudioSource>();
+        if (sound != null)
+            Console.Write(", sound playing " + sound.isPlaying);
         Console.WriteLine();
     }
 

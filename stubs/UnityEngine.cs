@@ -482,15 +482,15 @@ namespace UnityEngine
             Time.deltaTime = dt;
             now += dt;
             var behaviours = objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
-            foreach (var b in behaviours.Where(b => !b.started))
+            bool Live(MonoBehaviour b) => b.gameObject.inScene && b.gameObject.activeInHierarchy;
+            foreach (var b in behaviours.Where(b => !b.started && Live(b)))
             {
-                if (!b.gameObject.inScene || !b.gameObject.activeInHierarchy) continue;
                 b.started = true;
                 Call(b, "Start", null);
             }
             foreach (var body in objects.Where(g => g.activeInHierarchy).Select(g => g.rigidbody).Where(r => r != null && !r.isKinematic).ToList())
                 body.transform.position += body.velocity * dt;
-            foreach (var b in behaviours.Where(b => b.gameObject.inScene && b.gameObject.activeInHierarchy))
+            foreach (var b in behaviours.Where(Live))
                 Call(b, "Update", null);
             for (var due = Due(); due.action != null; due = Due())
             {
