@@ -48,7 +48,7 @@ public class GameController : MonoBehaviour
     public GameObject UIprefab;
     
     
-    private bool _isLevelComplit;
+    private bool _isLevelComplete;
 
     public GameObject MusicManagerPrefab;
     
@@ -66,7 +66,7 @@ public class GameController : MonoBehaviour
     public string MapHolesName = string.Empty;
     
     private float ambient = 0.25f;
-    private float intencity = 0.3f;
+    private float intensity = 0.3f;
     
     private float speed = 1f;
     public float sensitivity = 0.5f;
@@ -165,7 +165,7 @@ public class GameController : MonoBehaviour
     /// Writes a 512-pixel ring mask: pixels between 166 and 255 from the centre are opaque and the
     /// rest are transparent.
     /// </summary>
-    void _CreateMapskHoleAndSaveToHDD()
+    void _CreateMaskHoleAndSaveToHDD()
     {
         Texture2D aTexture = new Texture2D(512, 512);
         for (int i = 0; i < 512; i++)
@@ -260,15 +260,15 @@ public class GameController : MonoBehaviour
     }
 
     /// <summary>
-    /// Handles both a wrong hole and a win, since LevelComplit calls it too. isFail means only the
-    /// first hole event of an attempt counts. The sound depends on _isLevelComplit, so that flag
+    /// Handles both a wrong hole and a win, since LevelComplete calls it too. isFail means only the
+    /// first hole event of an attempt counts. The sound depends on _isLevelComplete, so that flag
     /// must already be set.
     /// </summary>
     private void _TurnOffFloor(Vector3 posTube)
     {
         if (!isFail)
         {
-            if (!_isLevelComplit)
+            if (!_isLevelComplete)
             {
                 MusicManager.Instance.PlaySound(MusicManager.SoundID.fall);
             }
@@ -416,7 +416,7 @@ public class GameController : MonoBehaviour
         }
 		
         playerBall.isKinematic = false;
-        _isLevelComplit = false;
+        _isLevelComplete = false;
         _nextLevelMenu.SetActive(false);
 
         playerBall.gameObject.GetComponent<Collider>().isTrigger = false;
@@ -469,7 +469,7 @@ public class GameController : MonoBehaviour
     /// </summary>
     void _UpdateUI()
     {
-        if (Input.GetMouseButtonUp(0) && !_isLevelComplit)
+        if (Input.GetMouseButtonUp(0) && !_isLevelComplete)
         {
             _needShowUI = !_needShowUI;
             if (_needShowUI)
@@ -530,7 +530,7 @@ public class GameController : MonoBehaviour
 		CBHelper.CBUpdate();
 
         // Only a fall restarts on its own; after a win, the scene waits for NextLevelMenu.
-        if (timeToRestart > 0.75f && !_isLevelComplit)
+        if (timeToRestart > 0.75f && !_isLevelComplete)
         {
             Restart();
         }
@@ -559,9 +559,9 @@ public class GameController : MonoBehaviour
     /// Update does not restart. A level unlocks the next only if it is the latest opened. For
     /// example, with 5 opened, clearing 5 opens 6, while replaying 3 changes nothing.
     /// </summary>
-    public void LevelComplit(Vector3 posTube)
+    public void LevelComplete(Vector3 posTube)
     {
-        if (!_isLevelComplit)
+        if (!_isLevelComplete)
         {
             if (MainMenu.gameMode == GameMode.easy && MainMenu.CurrentLevel == 2)
             {
@@ -575,7 +575,7 @@ public class GameController : MonoBehaviour
                 CBHelper.ShowAd();
             }
 			
-            _isLevelComplit = true;
+            _isLevelComplete = true;
             _TurnOffFloor(posTube);
             
             _nextLevelMenu.SetActive(true);
@@ -596,7 +596,7 @@ public class GameController : MonoBehaviour
             }
             
             // Writes both opened counts to PlayerPrefs.
-            MainMenu.UpdateOpenedLeveles();
+            MainMenu.UpdateOpenedLevels();
         }
     }
 }

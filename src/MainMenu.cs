@@ -17,7 +17,7 @@ public class MainMenu : MonoBehaviour
     
     private bool _highQuality = true;
     
-    public static int currntPage { get; set; }
+    public static int currentPage { get; set; }
     public static int countOpenedEasy { get; set; }
     public static int countOpenedHard { get; set; }
     public static int countLevelEasy { get; set; }
@@ -83,7 +83,7 @@ public class MainMenu : MonoBehaviour
         countLevelHard = 19;
     }
 
-    public static void UpdateOpenedLeveles()
+    public static void UpdateOpenedLevels()
     {
         PlayerPrefs.SetInt("labyrinth_count_easy_opened", countOpenedEasy);
         PlayerPrefs.SetInt("labyrinth_count_hard_opened", countOpenedHard);
@@ -103,7 +103,7 @@ public class MainMenu : MonoBehaviour
         _FillLevelPage(_pages[2].GetComponentInChildren<UIGrid>(), countLevelEasy, countOpenedEasy);
         _FillLevelPage(_pages[3].GetComponentInChildren<UIGrid>(), countLevelHard, countOpenedHard);
         
-        _ActivatePageWithNumber(currntPage);
+        _ActivatePageWithNumber(currentPage);
 
         // Scrolls toward the latest opened level. For example, 5 of 32 opened gives 4 / 32 =
         // 0.125.
@@ -159,7 +159,7 @@ public class MainMenu : MonoBehaviour
     public void OnPlayEasyMode()
     {
 		gameMode = GameMode.easy;
-		currntPage = 2;
+		currentPage = 2;
         _ActivatePageWithNumber(2);
 
         StartCoroutine(_SetScrollBarValue(_pages[2].GetComponentInChildren<UIScrollBar>(), (countOpenedEasy-1f) / countLevelEasy));
@@ -168,7 +168,7 @@ public class MainMenu : MonoBehaviour
     public void OnPlayHardMode()
     {
 		gameMode = GameMode.hard;
-		currntPage = 3;
+		currentPage = 3;
         _ActivatePageWithNumber(3);
 
         StartCoroutine(_SetScrollBarValue(_pages[3].GetComponentInChildren<UIScrollBar>(), (countOpenedHard-1f) / countLevelHard));

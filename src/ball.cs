@@ -11,7 +11,7 @@ public class ball : MonoBehaviour {
 		// subscribers.
 		if (collider.gameObject.name.Equals ("tube")) {
 			if(collider.transform.childCount>1){
-				GameController.Instance.LevelComplit(collider.transform.localPosition);
+				GameController.Instance.LevelComplete(collider.transform.localPosition);
 			}else{
 				if(inHole!=null){
 					inHole(collider.transform.localPosition);

@@ -17,7 +17,7 @@ public class GameTests : IDisposable
         Screen.width = 768;
         Screen.height = 1024;
         Input.acceleration = Vector3.zero;
-        MainMenu.currntPage = 0;
+        MainMenu.currentPage = 0;
         MainMenu.gameMode = GameMode.easy;
         MainMenu.CurrentLevel = 0;
         MainMenu.timeCB = 0;
@@ -50,7 +50,7 @@ public class GameTests : IDisposable
     {
         Assert.Equal((1, 1), (MainMenu.countOpenedEasy, MainMenu.countOpenedHard));
         PlayerPrefs.SetInt("labyrinth_count_easy_opened", 5);
-        MainMenu.currntPage = 2;
+        MainMenu.currentPage = 2;
         Host.Load(0);
         Do("run 0.1");
 
@@ -73,11 +73,11 @@ public class GameTests : IDisposable
         Do("press MainMenu OnPlayClicked");
         Assert.Equal("modePage", Page());
         Do("press MainMenu OnPlayEasyMode");
-        Assert.Equal(("easyPage", GameMode.easy, 2), (Page(), MainMenu.gameMode, MainMenu.currntPage));
+        Assert.Equal(("easyPage", GameMode.easy, 2), (Page(), MainMenu.gameMode, MainMenu.currentPage));
         Do("press MainMenu OnBackToChoosePage");
         Assert.Equal("modePage", Page());
         Do("press MainMenu OnPlayHardMode", "press MainMenu MainPage");
-        Assert.Equal(("mainPage", GameMode.hard, 3), (Page(), MainMenu.gameMode, MainMenu.currntPage));
+        Assert.Equal(("mainPage", GameMode.hard, 3), (Page(), MainMenu.gameMode, MainMenu.currentPage));
         Host.Load(0);
         Do("run 0.1");
         Assert.Equal("hardPage", Page());
