@@ -22,7 +22,7 @@ public class GameController : MonoBehaviour
     private bool isFail;
     private bool moveToCenter;
     private Vector3 ballVelocity;
-    private Vector3 pos;
+    private Vector3 ballInitPos;
     private GameObject[] tubes;
     private List<Vector2> localPosTubes;
     private int dx, dz;
@@ -83,9 +83,9 @@ public class GameController : MonoBehaviour
         visiablePlaneBall.renderer.material = ballMat_duringGame;
         
         // These are the rest positions: the camera drifts back toward cameraInitPos, and Restart
-        // puts the ball back at pos.
+        // puts the ball back at ballInitPos.
         cameraInitPos = camera.transform.position;
-        pos = playerBall.transform.localPosition;
+        ballInitPos = playerBall.transform.localPosition;
         sphere.inHole += _TurnOffFloor;
         
         Camera.main.fieldOfView = 22 * (Screen.height / 1024.0f) * (768.0f / Screen.width);
@@ -424,7 +424,7 @@ public class GameController : MonoBehaviour
         timeToRestart = 0;
         isFail = false;
         moveToCenter = false;
-        playerBall.transform.localPosition = pos;
+        playerBall.transform.localPosition = ballInitPos;
         playerBall.velocity = Vector3.zero;
 
         gameBox.collider.isTrigger = false;

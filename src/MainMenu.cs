@@ -202,8 +202,8 @@ public class MainMenu : MonoBehaviour
             level.transform.parent = grid.transform;
             level.transform.localScale = Vector3.one;
 
-            itemlevel template = level.GetComponent<itemlevel>();
-            template.Init(i + 1, Screen.width*1024/Screen.height, 100, (i+1 <= countOpened));
+            itemlevel item = level.GetComponent<itemlevel>();
+            item.Init(i + 1, Screen.width*1024/Screen.height, 100, (i+1 <= countOpened));
         }
 
         GameObject comingSoon = Instantiate(_comingSoonPrefab, Vector3.zero, Quaternion.identity) as GameObject;
