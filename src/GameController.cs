@@ -88,10 +88,9 @@ public class GameController : MonoBehaviour
         ballInitPos = playerBall.transform.localPosition;
         sphere.inHole += _TurnOffFloor;
         
-        Camera.main.fieldOfView = 22 * (Screen.height / 1024.0f) * (768.0f / Screen.width);
         // The field of view grows with the height-to-width ratio. For example, 1280x720 gives 26 *
         // 1.778 * 0.6 ≈ 27.7. The fixed values below replace it for their exact resolutions.
-        Camera.main.fieldOfView = 26 * ((float)Screen.height / (float)Screen.width) * 0.6f;
+        Camera.main.fieldOfView = 26 * ((float)Screen.height / Screen.width) * 0.6f;
         
         if (Screen.height == 1280 && Screen.width == 800)
         {
@@ -243,7 +242,6 @@ public class GameController : MonoBehaviour
     /// </summary>
     private void _AdjustTubesPlanes()
     {
-        Color color = Color.white;
         for (int p = 0; p < tubes.Length; p++)
         {
             GameObject aTubePlane = tubes[p].transform.GetChild(0).gameObject;
@@ -336,12 +334,10 @@ public class GameController : MonoBehaviour
                 playerBall.velocity += 0.1f * Vector3.right * speed * Time.deltaTime;
             }
 
-            float tmpZ = -Input.acceleration.y;
-            float tmpY = Input.acceleration.x;
             // Each frame, velocity moves sensitivity * 0.5 of the way toward the tilt target; that
             // is 25% at sensitivity 0.5, regardless of frame time. With no tilt the target is
             // zero, so key pushes and vertical velocity decay.
-            playerBall.velocity += sensitivity * 0.5f * ((Vector3.right * tmpZ + Vector3.forward * tmpY) *speed - playerBall.velocity);
+            playerBall.velocity += sensitivity * 0.5f * ((Vector3.right * -Input.acceleration.y + Vector3.forward * Input.acceleration.x) *speed - playerBall.velocity);
 		
 		    if (!audio.isPlaying)
 			{

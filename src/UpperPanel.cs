@@ -78,7 +78,7 @@ public class UpperPanel : MonoBehaviour {
 	{
 		// Tall screens (height/width at least 1.65, or 1136 pixels high) always show the
 		// background and show the label only when the menu is closed.
-		if ((float)Screen.height / (float)Screen.width >= 1.65f || Screen.height==1136) {
+		if ((float)Screen.height / Screen.width >= 1.65f || Screen.height==1136) {
 			_levelLabel.gameObject.SetActive (!isMenuActive);
 			_topBackground.SetActive (true);
 		} else {

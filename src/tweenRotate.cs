@@ -13,7 +13,6 @@ public class tweenRotate : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		// Rotates by half of speed each frame, so rate depends on frame rate.
-		_rot = speed;
 		_rot = speed/2;
 		_transform.Rotate (_rot);
 	}
